@@ -1052,7 +1052,7 @@ namespace DoaEditor
                     portraitBoxes[i].BackgroundImage.Dispose();
                 }
 
-                string pPath = Application.StartupPath + "\\portraits\\output" + portTemp + "_8x8.png";
+                string pPath = Application.StartupPath + "/portraits/output" + portTemp + "_8x8.png";
                 try
                 {
                     portraitImgs[i] = new Bitmap(pPath);
@@ -1082,7 +1082,7 @@ namespace DoaEditor
 
         System.Drawing.Image SelectBackgroundImage()
         {
-            string backgroundPath = Application.StartupPath + "\\portraits\\" + portBackgrounds[portBG.SelectedIndex] + ".png";
+            string backgroundPath = Application.StartupPath + "/portraits/" + portBackgrounds[portBG.SelectedIndex] + ".png";
             return new Bitmap(backgroundPath);
         }
         
