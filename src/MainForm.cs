@@ -953,13 +953,16 @@ namespace DoaEditor
                 agiText.Text = o.AGI.ToString();
                 region.SelectedItem = o.RERegion;
                 // Detaching with a new delegate works because delegates with the same target and
-                // method compare equal. Drawing is left to the spriteC change below, which fires
-                // once both selections are set.
+                // method compare equal. Both handlers stay off while the two selections are set, and
+                // the sprite is drawn once by the direct call below, even when neither index changed.
                 sprite.SelectedIndexChanged -= new EventHandler(sprite_SelectedIndexChanged);
                 sprite.SelectedItem = o.Sprite;
 
                 sprite.SelectedIndexChanged += new EventHandler(sprite_SelectedIndexChanged);
+                spriteC.SelectedIndexChanged -= new EventHandler(sprite_SelectedIndexChanged);
                 spriteC.SelectedItem = o.SpriteColor_AP;
+                spriteC.SelectedIndexChanged += new EventHandler(sprite_SelectedIndexChanged);
+                sprite_SelectedIndexChanged(this, null);
                 enemyDP.SelectedItem = o.Enemy_DP;
                 enemySold.SelectedItem = o.Soldiers_As_Enemy;
                 allySold.SelectedItem = o.Soldiers_As_Ally;
