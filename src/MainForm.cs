@@ -1354,23 +1354,27 @@ namespace DoaEditor
             numSpaces = 0;
             enemyDP.Items.Clear();
             enemySold.Items.Clear();
+            allySold.Items.Clear();
             hexLocation.Text = String.Empty;
             highTac.Items.Clear();
             intText.Clear();
             junkAfterOffs.Clear();
             nameText.Clear();
-            portBG.Items.Clear();
-            unAnShaAbleOfficers.Clear();
-            unBilletableOfficers.Clear();
+            // The portrait values are reset while portBG still has its selection, since each
+            // reset redraws with the selected background.
             for (int i = 0; i < 6; i++)
             {
                 portVals[i].SelectedIndex = 0;
             }
+            portBG.Items.Clear();
+            unAnShaAbleOfficers.Clear();
+            unBilletableOfficers.Clear();
             displayBlankPortrait();
             region.Items.Clear();
             savebtn.Enabled = false;
             saved.Text = String.Empty;
             sprite.Items.Clear();
+            spriteC.Items.Clear();
             strText.Clear();
             agiText.Clear();
         }
