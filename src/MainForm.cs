@@ -305,7 +305,7 @@ namespace DoaEditor
         {
             // Clears first, so a second ROM does not add to the lists left by the first.
             clearAllValues();
-            var inputstream = new FileStream(path, FileMode.Open);
+            var inputstream = new FileStream(path, FileMode.Open, FileAccess.Read);
             try
             {
                 BinaryReader br = new BinaryReader(inputstream);
@@ -660,7 +660,7 @@ namespace DoaEditor
         Hashtable parseHexTable(string filename, bool isHex)
         {
             Hashtable h = new Hashtable();
-            var inputstream = new FileStream(filename, FileMode.Open);
+            var inputstream = new FileStream(filename, FileMode.Open, FileAccess.Read);
             try
             {
                 StreamReader sr = new StreamReader(inputstream);
@@ -776,9 +776,13 @@ namespace DoaEditor
                 al.Add(new Code(b, s));
             }
             al.Sort();
+            // spriteList already added the codes the officers use.
             for (int i = 0; i < al.Count; i++)
             {
-                sprite.Items.Add(al[i]);
+                if (!sprite.Items.Contains(al[i]))
+                {
+                    sprite.Items.Add(al[i]);
+                }
             }
 
         }
@@ -1106,6 +1110,11 @@ namespace DoaEditor
         {
             String errorMsg = "";
             Officer o = (Officer)(offList.SelectedItem);
+            // Nothing is selected before a ROM is opened, or once a sort has refilled the list.
+            if (o == null)
+            {
+                return;
+            }
             // Validation runs before any field changes, so a rejected save leaves the officer as
             // it was.
             if (!checkName(nameText.Text))
@@ -1123,6 +1132,11 @@ namespace DoaEditor
             if (!byteCheck(agiText.Text))
             {
                 errorMsg += "AGI size is too big.\n";
+            }
+            // A longer name takes its bytes from the free space before 0x33EE0.
+            if (nameText.Text.Length - o.Name.Length > numSpaces)
+            {
+                errorMsg += "Name is too long for the space left.\n";
             }
 
             if (!errorMsg.Equals(""))
@@ -1310,12 +1324,12 @@ namespace DoaEditor
         }
 
         /// <summary>
-        /// Stats are stored in one byte each, hence the range 0-255.
+        /// Stats are stored in one byte each, hence the range 0-255. Text that is not a number fails.
         /// </summary>
         bool byteCheck(String input)
         {
-            int s = int.Parse(input);
-            return (s <= 255 && s >= 0);
+            int s;
+            return (int.TryParse(input, out s) && s <= 255 && s >= 0);
         }
 
         string chexHex(string input)
@@ -1352,6 +1366,9 @@ namespace DoaEditor
             nonOffPoints.Clear();
             nonOffPointsmk2.Clear();
             numSpaces = 0;
+            spriteList.Clear();
+            dpList.Clear();
+            soldList.Clear();
             enemyDP.Items.Clear();
             enemySold.Items.Clear();
             allySold.Items.Clear();
@@ -1465,6 +1482,11 @@ namespace DoaEditor
 
         void portVal_SelectedIndexChanged(Object sender, EventArgs e)
         {
+            // With no background selected, as before an officer is shown, there is nothing to draw.
+            if (portBG.SelectedIndex < 0)
+            {
+                return;
+            }
             String porString = String.Empty;
             for (int i = 0; i < 6; i++)
             {
@@ -1569,6 +1591,11 @@ namespace DoaEditor
 
         void sprite_SelectedIndexChanged(Object Sender, EventArgs e)
         {
+            // No sprite is selected until an officer is shown.
+            if (sprite.SelectedItem == null)
+            {
+                return;
+            }
             // Looks up sprites/<folder>/<sprite byte as two hex digits>.gif under the startup
             // folder.
             string path = Application.StartupPath + "/sprites/" + GetSelectedSpriteColor() + "/" + ((Code)sprite.SelectedItem).Byte.ToString("X2") + ".gif"; 

@@ -33,7 +33,11 @@ namespace DoaEditor.Tests
         [Fact]
         public void OpenRom_ListsEveryOfficerByNameAndCountsFreeSpace()
         {
-            d.Click("openROMToolStripMenuItem", rom);
+            // Held open for reading only, as a read-only file would be, so only reading is allowed.
+            using (new FileStream(rom, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                d.Click("openROMToolStripMenuItem", rom);
+            }
 
             Assert.Equal(TestRom.Names.OrderBy(n => n, StringComparer.CurrentCulture), ListNames());
             d.Select("Ofc50");
@@ -69,6 +73,7 @@ namespace DoaEditor.Tests
         public void SelectOfficer_DrawsPortraitOverItsBackground()
         {
             d.Click("openROMToolStripMenuItem", rom);
+            d.Do(() => d.Get<ComboBox[]>("portVals")[0].SelectedIndex = 1);
             d.Select("Zhang Fei");
 
             var boxes = d.Get<PictureBox[]>("portraitBoxes");
@@ -85,6 +90,7 @@ namespace DoaEditor.Tests
         {
             d.Click("openROMToolStripMenuItem", rom);
             var box = d.Get<PictureBox>("spriteBox");
+            d.Do(() => d.Get<ComboBox>("spriteC").SelectedIndex = 1);
 
             d.Select("Zhang Fei");
             Assert.True(box.Visible);
@@ -122,21 +128,31 @@ namespace DoaEditor.Tests
         }
 
         [Fact]
-        public void SaveOfficer_RefusesUnknownCharacterAndStatOver255()
+        public void SaveOfficer_RefusesBadNameOrStatAndWorksOnlyOnASelectedOfficer()
         {
+            d.Click("savebtn");
             d.Click("openROMToolStripMenuItem", rom);
             var o = d.Select("Ofc30");
 
             d.Get<TextBox>("nameText").Text = "Ofc_30";
             d.Click("savebtn");
+            d.Get<TextBox>("nameText").Text = "Ofc30" + new string('a', TestRom.FreeBytes + 1);
+            d.Click("savebtn");
             d.Get<TextBox>("nameText").Text = "Ofc30";
             d.Get<TextBox>("strText").Text = "256";
             d.Click("savebtn");
+            d.Get<TextBox>("strText").Text = "";
+            d.Click("savebtn");
+            d.Get<TextBox>("strText").Text = "41";
+            d.Click("sortByHexMenuItem");
+            d.Click("savebtn");
 
-            Assert.Equal(2, d.Messages.Count);
+            Assert.Equal(4, d.Messages.Count);
             Assert.Contains("invalid characters", d.Messages[0]);
-            Assert.Contains("STR size is too big", d.Messages[1]);
-            Assert.Equal(new object[] { "Ofc30", 40 }, new object[] { o.Name, o.STR });
+            Assert.Contains("Name is too long", d.Messages[1]);
+            Assert.Contains("STR size is too big", d.Messages[2]);
+            Assert.Contains("STR", d.Messages[3]);
+            Assert.Equal(new object[] { "Ofc30", 40, TestRom.FreeBytes }, new object[] { o.Name, o.STR, d.Get<int>("numSpaces") });
         }
 
         [Fact]
