@@ -151,7 +151,7 @@ namespace DoaEditor.Tests
             Assert.Contains("invalid characters", d.Messages[0]);
             Assert.Contains("Name is too long", d.Messages[1]);
             Assert.Contains("STR size is too big", d.Messages[2]);
-            Assert.Contains("STR", d.Messages[3]);
+            Assert.Contains("STR size is too big", d.Messages[3]);
             Assert.Equal(new object[] { "Ofc30", 40, TestRom.FreeBytes }, new object[] { o.Name, o.STR, d.Get<int>("numSpaces") });
         }
 
