@@ -12,7 +12,7 @@ using Xunit;
 namespace DoaEditor.Tests
 {
     /// <summary>
-    /// One test for each job of ../shared/JOBS.md, each through a shown MainForm under Xvfb.
+    /// One test for each job of the editor, each through a shown MainForm under Xvfb.
     /// </summary>
     public class JobTests : IDisposable
     {

@@ -6,7 +6,7 @@ using System.Linq;
 namespace DoaEditor.Tests
 {
     /// <summary>
-    /// Writes a test ROM in the layout of ../shared/JOBS.md: 196 officer records from 0x32800,
+    /// Writes a test ROM in the layout the editor reads: 196 officer records from 0x32800,
     /// five bytes before officer 161, a repeated table slot after officer 10, kept bytes after the
     /// officers, and both restriction lists. Officer 9 has sprite 0x20, which has no image.
     /// </summary>
