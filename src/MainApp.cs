@@ -11,8 +11,7 @@ namespace DoaEditor
             // Must run before the first form is created to apply.
             Application.EnableVisualStyles();
             Application.DoEvents();
-            MainForm mf = new MainForm();
-            Application.Run(mf);
+            Application.Run(new MainForm());
         }
     }
 }

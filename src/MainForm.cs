@@ -311,8 +311,7 @@ namespace DoaEditor
                 BinaryReader br = new BinaryReader(inputstream);
                 // Reads at most 0x40010 bytes, and anything past that is not kept or exported. A
                 // shorter file makes later indexing throw, and the catch reports it.
-                byte[] temp = br.ReadBytes(0x40010);
-                entireRom = temp;
+                entireRom = br.ReadBytes(0x40010);
                 parseAllOfficers(entireRom);
                 assignPointers(entireRom);
             }
@@ -369,7 +368,7 @@ namespace DoaEditor
             for (int i = arrloc; i < 0x33EE0; i++)
             {
                 byte curbyte = entireRom[i];
-                if (Convert.ToInt16(curbyte) == 0)
+                if (curbyte == 0)
                 {
                     if (b)
                     {
@@ -410,8 +409,8 @@ namespace DoaEditor
             int top = 3;
             int bot = 0x32613;
             int arrind = 2;
-            // Byte.Parse reads "17" as decimal, so the first difference is taken against 0x11.
-            byte prevbyte = Byte.Parse("17");
+            // The first difference is taken against 17 (0x11).
+            byte prevbyte = 17;
             offIndices[0] = 0;
             offIndices[1] = 2;
             pointersLocal[0] = startPoint;
@@ -420,7 +419,7 @@ namespace DoaEditor
             {
                 byte temp = entireRom[bot];
 
-                int tempdiff = (Convert.ToInt16(temp) - Convert.ToInt16(prevbyte));
+                int tempdiff = temp - prevbyte;
                 // A repeated byte adds no new officer. It is counted against the officer just
                 // placed and still uses up a table slot, so top moves on while arrind stays put.
                 if (tempdiff == 0)
@@ -429,8 +428,7 @@ namespace DoaEditor
                     prevbyte = temp;
                     if (dupetable.Contains(arrind - 1))
                     {
-                        int oldnum = int.Parse(dupetable[arrind - 1].ToString());
-                        dupetable[arrind - 1] = oldnum + 1;
+                        dupetable[arrind - 1] = (int)dupetable[arrind - 1] + 1;
                         top++;
                     }
                     else
@@ -482,8 +480,8 @@ namespace DoaEditor
                 {
                     o.HexPointerMaxValue = o.HexPointerValue;
                 }
-                o.STR = Convert.ToInt16(((byte)input[0]));
-                o.INT = Convert.ToInt16(((byte)input[1]));
+                o.STR = (byte)input[0];
+                o.INT = (byte)input[1];
                 // Unknown values are added to the lookup table with a placeholder name, so every
                 // byte read has a Code and a name to show and select.
                 if (!regiontable.Contains((byte)input[2]))
@@ -525,7 +523,7 @@ namespace DoaEditor
                     dpList.Add(cd);
                 }
 
-                Code e, a;
+                Code e;
                 if (soldiertable.ContainsKey((byte)input[6]))
                 {
                     e = new Code((byte)input[6], (soldiertable[(byte)input[6]].ToString()));
@@ -564,7 +562,7 @@ namespace DoaEditor
                 }
                 o.HighestTactic = new Code((byte)input[8], tactictable[(byte)input[8]].ToString());
 
-                o.AGI = Convert.ToInt16((byte)input[9]);
+                o.AGI = (byte)input[9];
 
                 byte[] portraitbytes = new byte[6];
                 for (int i = 0; i < 6; i++)
@@ -599,7 +597,7 @@ namespace DoaEditor
                 for (int i = 20; i < input.Count; i++)
                 {
                     nametemp += convLetter((byte)input[i]);
-                    if (((byte)input[i]).Equals((byte)0xFF))
+                    if ((byte)input[i] == 0xFF)
                     {
                         nametemp += "_";
                     }
@@ -700,14 +698,13 @@ namespace DoaEditor
             ArrayList al = new ArrayList();
             for (int i = 0; i < officers.Count; i++)
             {
-                Officer o = (Officer)officers[i];
-                al.Add(o);
+                al.Add(officers[i]);
             }
             // Sorts for display only; officers keeps pointer order.
             al.Sort();
             for (int i = 0; i < al.Count; i++)
             {
-                offList.Items.Add((Officer)al[i]);
+                offList.Items.Add(al[i]);
             }
             spriteList.Sort();
             foreach (object o in spriteList)
@@ -1271,22 +1268,19 @@ namespace DoaEditor
             for (int i = whereOff + 1; i < officers.Count; i++)
             {
                 Officer curOff = (Officer)officers[i];
-                byte o1ptr = curOff.Pointer;
-                int cur = Convert.ToInt16(o1ptr);
+                int cur = curOff.Pointer;
                 cur += diff;
                 if (cur > 0xFF)
                 {
                     cur -= 0x100;
-                    byte o2ptr = curOff.Point_Pointer;
-                    int cur2 = Convert.ToInt16(o2ptr);
+                    int cur2 = curOff.Point_Pointer;
                     cur2++;
                     curOff.Point_Pointer = Convert.ToByte(cur2);
                 }
                 if (cur < 0)
                 {
                     cur += 0x100;
-                    byte o2ptr = curOff.Point_Pointer;
-                    int cur2 = Convert.ToInt16(o2ptr);
+                    int cur2 = curOff.Point_Pointer;
                     cur2--;
                     curOff.Point_Pointer = Convert.ToByte(cur2);
                 }
@@ -1299,22 +1293,19 @@ namespace DoaEditor
             }
             for (int i = start; i < nonOffPoints.Count; i++)
             {
-                byte t1 = (byte)nonOffPoints[i];
-                int ct1 = Convert.ToInt16(t1);
+                int ct1 = (byte)nonOffPoints[i];
                 ct1 += diff;
                 if (ct1 > 0xFF)
                 {
                     ct1 -= 0x100;
-                    byte t2 = (byte)nonOffPointsmk2[i];
-                    int ct2 = Convert.ToInt16(t2);
+                    int ct2 = (byte)nonOffPointsmk2[i];
                     ct2 += 1;
                     nonOffPointsmk2[i] = Convert.ToByte(ct2);
                 }
                 if (ct1 < 0)
                 {
                     ct1 += 0x100;
-                    byte t2 = (byte)nonOffPointsmk2[i];
-                    int ct2 = Convert.ToInt16(t2);
+                    int ct2 = (byte)nonOffPointsmk2[i];
                     ct2 -= 1;
                     nonOffPointsmk2[i] = Convert.ToByte(ct2);
                 }
@@ -1447,7 +1438,7 @@ namespace DoaEditor
                     cur += junkAfterOffs.Count;
                     for (int i = cur; i < 0x33EE0; i++)
                     {
-                        entireRom[i] = Convert.ToByte(0);
+                        entireRom[i] = 0;
                     }
                     updateOfficerPointers();
                     // Exactly 8 and 7 entries are written. Adding replaces a zero and removing
@@ -1558,7 +1549,7 @@ namespace DoaEditor
                 {
                     if (dupetable.ContainsKey(i))
                     {
-                        int dupecount = int.Parse(dupetable[i].ToString());
+                        int dupecount = (int)dupetable[i];
                         for (int j = 0; j < dupecount; j++)
                         {
                             entireRom[cur] = o.Pointer;
@@ -1571,7 +1562,7 @@ namespace DoaEditor
                 {
                     if (dupetable.Contains(i - 1))
                     {
-                        int dupecount = int.Parse(dupetable[i - 1].ToString());
+                        int dupecount = (int)dupetable[i - 1];
                         for (int j = 0; j < dupecount; j++)
                         {
                             entireRom[cur] = o.Pointer;
@@ -1686,7 +1677,7 @@ namespace DoaEditor
 
             while (list.Count < maxCount)
             {
-                list.Add(Convert.ToByte(0));
+                list.Add(0);
             }
         }
 
@@ -1700,7 +1691,7 @@ namespace DoaEditor
             int romLoc = 0x32612;
             int romLoc2 = romLoc + 0x100;
             int curOff = 1;
-            byte prev = Byte.Parse("00");
+            byte prev = 0;
             while (romLoc < 0x326EA && curOff < officers.Count)
             {
 
