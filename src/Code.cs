@@ -32,8 +32,8 @@ namespace DoaEditor
         /// </summary>
         public override string ToString()
         {
-            // Returned as-is, so list controls display the description, which may be null if
-            // constructed with one.
+            // Returned as-is, so list controls display the description, which is null if the
+            // Code was constructed with a null description.
             return desc;
         }
 
